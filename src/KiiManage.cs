@@ -151,7 +151,7 @@ public class KiiManage : MonoBehaviour
 	/// least as many entries as results, up to 10. Rows beyond the result count keep their old
 	/// text.
 	/// </summary>
-	public static void LoadRanking(GameObject[] Name,GameObject[] Win,GameObject[] Game)
+	public static void Call_CreateRanking(GameObject[] Name,GameObject[] Win,GameObject[] Game)
 	{
         KiiBucket bucket = Kii.Bucket("appBasicData");
         KiiQuery query = new KiiQuery();
