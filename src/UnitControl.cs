@@ -105,7 +105,7 @@ public class UnitControl : Photon.MonoBehaviour
         if (PhotonNetwork.isMasterClient)
         {
             //名前をセット
-            if (ModeSelect.Name == string.Empty )
+            if (string.IsNullOrEmpty(ModeSelect.Name))
             {
                 //名前が記入されていなければ、名前固定
                 unitname[0] = "ぷれいやー1";
@@ -147,7 +147,7 @@ public class UnitControl : Photon.MonoBehaviour
         else
         {
             //名前をセット
-            if (ModeSelect.Name == string.Empty)
+            if (string.IsNullOrEmpty(ModeSelect.Name))
             {
                 //名前が記入されていなければ、名前固定
                 unitname[1] = "ぷれいやー2";
