@@ -182,6 +182,8 @@ public static class Scenes
             Text text = go.GetComponent<Text>();
             if (text != null && text.enabled && text.text != "" && !(go.transform.parent?.name ?? "").StartsWith("Hex"))
                 s.AppendLine("text " + Path(go.transform) + where + ": " + text.text.Replace("\n", " / "));
+            InputField field = go.GetComponent<InputField>();
+            if (field != null) s.AppendLine("field " + go.name + where + ": " + field.text);
             Button button = go.GetComponent<Button>();
             if (button != null) s.AppendLine("button " + go.name + (button.enabled ? "" : " (disabled)") + where);
         }

@@ -237,10 +237,10 @@ public class KiiManage : MonoBehaviour
     /// </summary>
     public static bool saveKiiData()
     {
-        string currentUserID = KiiUser.CurrentUser.ID;
-        KiiQuery query = new KiiQuery(KiiClause.Equals("_owner", currentUserID));
         try
         {
+            string currentUserID = KiiUser.CurrentUser.ID;
+            KiiQuery query = new KiiQuery(KiiClause.Equals("_owner", currentUserID));
             KiiQueryResult<KiiObject> result = Kii.Bucket("appBasicData").Query(query);
             foreach(KiiObject obj in result)
             {
