@@ -100,13 +100,14 @@ public static class Scenes
         UnitControl uc = controller.AddComponent<UnitControl>();
         controller.AddComponent<CPU1>();
         controller.AddComponent<PhotonView>().viewID = 1;
-        // Five columns of 3, 4, 5, 4 and 3 tiles, numbered downwards, so that the neighbours of AreaDisplay touch.
+        // Five columns of 3, 4, 5, 4 and 3 tiles, numbered downwards, so that the neighbours of AreaDisplay touch; the
+        // board stays below y 1, under the note slots where UnitControl puts collected items.
         int[] columns = { 3, 4, 5, 4, 3 };
         tiles = uc.hexs = Many(19, i =>
         {
             int c = 0, k = i;
             while (k >= columns[c]) k -= columns[c++];
-            GameObject hex = Make("Hex" + (i + 1), null, (c - 2) * 0.866f, (columns[c] - 1) / 2f - k);
+            GameObject hex = Make("Hex" + (i + 1), null, (c - 2) * 0.866f, (columns[c] - 1) / 2f - k - 1.5f);
             hex.AddComponent<SpriteRenderer>();
             hex.AddComponent<PolygonCollider2D>().size = new Vector2(0.866f, 1);
             return hex;

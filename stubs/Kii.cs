@@ -1,45 +1,54 @@
-// Stands in for the Kii Cloud SDK (KiiCorp.Cloud.Storage): users and bucket objects kept in a JSON file.
+// Stands in for the Kii Cloud SDK (KiiCorp.Cloud.Storage): users and bucket objects kept in the KII_STORE file, read and
+// written under a lock on each call, so games given one file share them; a store that can't be reached makes the call throw.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace KiiCorp.Cloud.Storage
 {
     public static class Kii
     {
-        static string StorePath => Path.GetFullPath(Environment.GetEnvironmentVariable("KII_STORE") ?? "kii-store.json");
-
         public static KiiBucket Bucket(string name)
         {
             return new KiiBucket { name = name };
         }
 
-        // Read on every call; a missing file is an empty store, a missing folder an unreachable cloud.
-        internal static JsonObject Load()
+        /// <summary>Runs work on the store while holding the file, and writes the store back when asked to.</summary>
+        internal static T Use<T>(bool write, Func<JsonObject, T> work)
         {
-            string path = StorePath;
-            if (!Directory.Exists(Path.GetDirectoryName(path)))
+            string path = Environment.GetEnvironmentVariable("KII_STORE") ?? "kii-store.json";
+            for (int tries = 0; ; tries++)
             {
-                throw new DirectoryNotFoundException("Kii store folder not found: " + path);
+                FileStream file;
+                try
+                {
+                    file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException e) when (!(e is DirectoryNotFoundException) && tries < 500)
+                {
+                    // Another game holds the store.
+                    Thread.Sleep(10);
+                    continue;
+                }
+                using (file)
+                {
+                    string text = new StreamReader(file).ReadToEnd();
+                    JsonObject store = text == "" ? new JsonObject { ["users"] = new JsonObject() } : JsonNode.Parse(text).AsObject();
+                    T result = work(store);
+                    if (write)
+                    {
+                        file.SetLength(0);
+                        StreamWriter writer = new StreamWriter(file);
+                        writer.Write(store.ToJsonString());
+                        writer.Flush();
+                    }
+                    return result;
+                }
             }
-            JsonObject store = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
-            store["users"] ??= new JsonObject();
-            store["buckets"] ??= new JsonObject();
-            return store;
-        }
-
-        // Written whole through a temporary file, so another process never reads half a store.
-        internal static void Write(JsonObject store)
-        {
-            string temp = StorePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
-            File.WriteAllText(temp, store.ToJsonString());
-            File.Move(temp, StorePath, true);
         }
     }
 
@@ -63,12 +72,12 @@ namespace KiiCorp.Cloud.Storage
 
         public static bool IsValidUserName(string name)
         {
-            return name != null && Regex.IsMatch(name, @"\A[a-zA-Z0-9\-_.]{3,64}\z");
+            return Regex.IsMatch(name, @"\A[a-zA-Z0-9\-_.]{3,64}\z");
         }
 
         public static bool IsValidPassword(string password)
         {
-            return password != null && Regex.IsMatch(password, @"\A[\x20-\x7E]{4,50}\z");
+            return Regex.IsMatch(password, @"\A[\x20-\x7E]{4,50}\z");
         }
 
         public static Builder BuilderWithName(string name)
@@ -78,35 +87,27 @@ namespace KiiCorp.Cloud.Storage
 
         public void Register(string password)
         {
-            if (!IsValidUserName(name) || !IsValidPassword(password))
+            ID = Kii.Use(true, store =>
             {
-                throw new ArgumentException("invalid user name or password: " + name);
-            }
-            JsonObject store = Kii.Load();
-            if (store["users"][name] != null)
-            {
-                throw new InvalidOperationException("user name already taken: " + name);
-            }
-            string id = Guid.NewGuid().ToString("N");
-            store["users"][name] = new JsonObject { ["id"] = id, ["password"] = Hash(id, password) };
-            Kii.Write(store);
-            ID = id;
+                if (store["users"][name] != null)
+                {
+                    throw new InvalidOperationException("user name already taken: " + name);
+                }
+                string id = Guid.NewGuid().ToString("N");
+                store["users"][name] = new JsonObject { ["id"] = id, ["password"] = password };
+                return id;
+            });
         }
 
         public static KiiUser LogIn(string name, string password)
         {
-            JsonNode user = Kii.Load()["users"][name ?? ""];
-            if (user == null || (string)user["password"] != Hash((string)user["id"], password))
+            JsonNode user = Kii.Use(false, store => store["users"][name]?.DeepClone());
+            if (user == null || (string)user["password"] != password)
             {
                 throw new UnauthorizedAccessException("unknown user name or wrong password: " + name);
             }
             CurrentUser = new KiiUser { name = name, ID = (string)user["id"] };
             return CurrentUser;
-        }
-
-        static string Hash(string id, string password)
-        {
-            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(id + ":" + password)));
         }
     }
 
@@ -121,19 +122,16 @@ namespace KiiCorp.Cloud.Storage
 
         public KiiQueryResult<KiiObject> Query(KiiQuery query)
         {
-            IEnumerable<KiiObject> found = KiiObject.Records(Kii.Load(), name).Select(r => new KiiObject
+            IEnumerable<KiiObject> found = Kii.Use(false, store => KiiObject.Records(store, name).Select(r => new KiiObject
             {
                 bucket = name, id = (string)r["id"], owner = (string)r["owner"],
-                fields = r["fields"].AsObject().ToDictionary(f => f.Key,
-                    f => (string)f.Value["type"] == "int" ? (object)(int)f.Value["value"] : (string)f.Value["value"])
-            }).Where(o => query.clause == null || query.clause.Matches(o)).ToList();
+                fields = r["fields"].AsObject().ToDictionary(f => f.Key, f => f.Value.GetValueKind() == System.Text.Json.JsonValueKind.Number ? (object)(int)f.Value : (string)f.Value)
+            }).Where(o => query.clause == null || query.clause.Matches(o)).ToList());
             if (query.sortKey != null)
             {
-                // Stable; objects without an int in the sort field go last.
-                found = found.OrderByDescending(o => o.fields.GetValueOrDefault(query.sortKey) is int ? 1 : 0)
-                    .ThenByDescending(o => o.fields.GetValueOrDefault(query.sortKey) is int n ? n : 0);
+                found = found.OrderByDescending(o => o.GetInt(query.sortKey));
             }
-            var result = new KiiQueryResult<KiiObject>();
+            KiiQueryResult<KiiObject> result = new KiiQueryResult<KiiObject>();
             result.AddRange(query.Limit > 0 ? found.Take(query.Limit) : found);
             return result;
         }
@@ -162,47 +160,40 @@ namespace KiiCorp.Cloud.Storage
         public object this[string key]
         {
             get { return fields[key]; }
-            set { fields[key] = value is int || value is string ? value : throw new ArgumentException("a field value must be an int or a string: " + key); }
+            set { fields[key] = value; }
         }
 
         public string GetString(string key)
         {
-            return fields[key] is int n ? n.ToString(CultureInfo.InvariantCulture) : (string)fields[key];
+            return fields[key].ToString();
         }
 
         public int GetInt(string key)
         {
-            return fields[key] is int n ? n : throw new InvalidCastException("field is not an int: " + key);
+            return (int)fields[key];
         }
 
-        // A new object is appended, owned by the logged-in user; a saved one is updated by its id.
+        /// <summary>A new object is added, owned by the logged-in user; a saved one is updated.</summary>
         public void Save()
         {
-            JsonObject store = Kii.Load();
-            JsonArray records = Records(store, bucket);
-            var saved = new JsonObject();
-            foreach (var field in fields)
+            owner = owner ?? KiiUser.CurrentUser.ID;
+            id = id ?? Guid.NewGuid().ToString("N");
+            Kii.Use(true, store =>
             {
-                saved[field.Key] = new JsonObject { ["type"] = field.Value is int ? "int" : "string", ["value"] = JsonValue.Create(field.Value) };
-            }
-            if (id != null)
-            {
-                JsonNode record = records.FirstOrDefault(r => (string)r["id"] == id) ?? throw new InvalidOperationException("object not found: " + id);
-                record["fields"] = saved;
-                Kii.Write(store);
-                return;
-            }
-            string newOwner = KiiUser.CurrentUser?.ID ?? throw new InvalidOperationException("no user is logged in");
-            string newId = Guid.NewGuid().ToString("N");
-            records.Add(new JsonObject { ["id"] = newId, ["owner"] = newOwner, ["fields"] = saved });
-            Kii.Write(store);
-            id = newId;
-            owner = newOwner;
+                JsonArray records = Records(store, bucket);
+                JsonNode record = records.FirstOrDefault(r => (string)r["id"] == id);
+                if (record == null)
+                {
+                    records.Add(record = new JsonObject { ["id"] = id, ["owner"] = owner });
+                }
+                record["fields"] = new JsonObject(fields.Select(f => KeyValuePair.Create(f.Key, f.Value is int n ? (JsonNode)n : (string)f.Value)));
+                return record;
+            });
         }
 
         internal static JsonArray Records(JsonObject store, string bucket)
         {
-            return (store["buckets"][bucket] ??= new JsonArray()).AsArray();
+            return (store[bucket] ??= new JsonArray()).AsArray();
         }
     }
 
@@ -233,7 +224,6 @@ namespace KiiCorp.Cloud.Storage
         string key;
         object value;
 
-        // Takes a string key, so it overloads rather than hides object.Equals(object, object): no `new`.
         public static KiiClause Equals(string key, object value)
         {
             return new KiiClause { key = key, value = value };
@@ -241,7 +231,7 @@ namespace KiiCorp.Cloud.Storage
 
         internal bool Matches(KiiObject obj)
         {
-            return key == "_owner" ? object.Equals(obj.owner, value) : obj.fields.TryGetValue(key, out object v) && object.Equals(v, value);
+            return object.Equals(key == "_owner" ? obj.owner : obj.fields.GetValueOrDefault(key), value);
         }
     }
 

@@ -80,11 +80,12 @@ public class PhotonView : UnityEngine.MonoBehaviour
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
+        // As PUN does, the others' copy is sent first and then an RPC to All runs here.
+        PhotonNetwork.Send(new JsonObject { ["op"] = "rpc", ["payload"] = new JsonObject { ["view"] = viewID, ["method"] = methodName, ["args"] = new JsonArray(parameters.Select(PhotonNetwork.Encode).ToArray()) } });
         if (target == PhotonTargets.All)
         {
             Run(methodName, parameters);
         }
-        PhotonNetwork.Send(new JsonObject { ["op"] = "rpc", ["payload"] = new JsonObject { ["view"] = viewID, ["method"] = methodName, ["args"] = new JsonArray(parameters.Select(PhotonNetwork.Encode).ToArray()) } });
     }
 
     internal void Run(string methodName, object[] parameters)
