@@ -58,6 +58,18 @@ public static class Host
         string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
         string arg = words.Length > 1 ? words[1] : null;
+        try
+        {
+            Command(line, words, arg);
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("can't do " + line + ": " + e.Message);
+        }
+    }
+
+    static void Command(string line, string[] words, string arg)
+    {
         switch (words[0])
         {
             case "press":

@@ -153,7 +153,7 @@ public static class Scenes
     /// <summary>Adds a component to the named object (or a new one), handing a GUISkin field a skin with one custom style, as the Inspector would.</summary>
     public static void Add(string type, string objectName)
     {
-        Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(type)).FirstOrDefault(x => x != null);
+        Type t = new[] { typeof(UnitControl).Assembly, typeof(GameObject).Assembly }.SelectMany(a => a.GetTypes()).First(x => x.Name == type);
         GameObject go = objectName == null ? new GameObject(type) : GameObject.Find(objectName);
         Component c = go.AddComponent(t);
         foreach (var f in t.GetFields().Where(f => f.FieldType == typeof(GUISkin)))
@@ -200,6 +200,8 @@ public static class Scenes
             foreach (GameObject go in notes.Append(decoy).Concat(Engine.objects.Where(o => effects.Contains(o.name) && o.name != "PointEffect")))
                 s.AppendLine(go.name + " at " + go.transform.position);
         }
+        foreach (PhotonPlayer p in PhotonNetwork.inRoom ? PhotonNetwork.room.players : new System.Collections.Generic.List<PhotonPlayer>())
+            s.AppendLine("player " + p.ID + string.Concat(p.customProperties.Select(c => " " + c.Key + "=" + c.Value)));
         foreach (string label in Engine.labels) s.AppendLine("gui " + label);
         return s.ToString();
     }

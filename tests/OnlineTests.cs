@@ -198,4 +198,48 @@ public class OnlineTests : GameTest, IDisposable
         Until(() => GameObject.Find("Canvas/WaitNote").transform.localPosition != new Vector3(0, 0, 0));
         Assert.All(Controller<ModeSelect>().buttons, b => Assert.True(b.GetComponent<UnityEngine.UI.Button>().enabled));
     }
+
+    [Fact]
+    public void ServerTimeShowsTheOffsetAndFetchesAgain()
+    {
+        Load("ModeSelect");
+        Host.Run("add ServerTime\npress Online");
+        Until(() => PhotonNetwork.connectedAndReady);
+        Until(() => Engine.labels.Any(l => l.StartsWith("Time Offset: ") && Math.Abs(int.Parse(l.Substring(13))) < 1000) && Engine.labels.Contains("[fetch]"));
+        int sent = PhotonNetwork.messagesOut;
+        Host.Run("gui fetch");
+        Assert.Equal(sent + 1, PhotonNetwork.messagesOut);
+    }
+
+    [Fact]
+    public void ConnectingStatusShowsUntilJoined()
+    {
+        Load("ModeSelect");
+        Host.Run("add ShowStatusWhenConnecting\npress Online");
+        Assert.Contains("Status: Connecting", Engine.labels);
+        Assert.StartsWith("Connecting", Engine.labels[0]);
+        Until(() => PhotonNetwork.inRoom);
+        Host.Run("wait 0.1");
+        Assert.False(GameObject.Find("ShowStatusWhenConnecting").GetComponent<ShowStatusWhenConnecting>().enabled);
+    }
+
+    [Fact]
+    public void ScoreReachesTheOtherPlayer()
+    {
+        Match();
+        PhotonNetwork.player.SetScore(5);
+        PhotonNetwork.player.AddScore(2);
+        Until(() => OtherShow().Contains("player 1 score=7"));
+    }
+
+    [Fact]
+    public void TeamReachesTheOtherPlayerOnlyWhenItChanges()
+    {
+        Match();
+        PhotonNetwork.player.SetTeam(PunTeams.Team.red);
+        int sent = PhotonNetwork.messagesOut;
+        PhotonNetwork.player.SetTeam(PunTeams.Team.red);
+        Assert.Equal(sent, PhotonNetwork.messagesOut);
+        Until(() => OtherShow().Contains("player 1 team=1"));
+    }
 }
