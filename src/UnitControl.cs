@@ -1295,12 +1295,12 @@ public class UnitControl : Photon.MonoBehaviour
             //移動可能エリアのラベルを押した場合
             if (obj == hexs[i] && moveposs[i] == 1)
             {
-                // Moving onto the opponent's current tile cancels a pending peek for that side.
-                if (getpeep == 1 && i == unitposi[1] - 1)
+                // The peeking side moving onto the opponent's current tile cancels its pending peek.
+                if (getpeep == 1 && TURN == 1 && i == unitposi[1] - 1)
                 {
                     getpeep = 0;
                 }
-                else if (getpeep == 2 && i == unitposi[0] - 1)
+                else if (getpeep == 2 && TURN == 2 && i == unitposi[0] - 1)
                 {
                     getpeep = 0;
                 }
