@@ -155,10 +155,6 @@ public class PhotonServer
                 rooms.Add(room);
                 Join(client, room);
                 break;
-            case "leave":
-                Leave(client);
-                Send(client, new JsonObject { ["op"] = "left" });
-                break;
             case "rpc":
                 if (client.Room != null)
                 {
