@@ -172,9 +172,9 @@ public static class PhotonNetwork
                 }
                 queue.Enqueue(new JsonObject { ["op"] = "closed" });
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                queue.Enqueue(new JsonObject { ["op"] = tcp.Connected ? "closed" : "connectFailed", ["error"] = e.Message });
+                queue.Enqueue(new JsonObject { ["op"] = tcp.Connected ? "closed" : "connectFailed" });
             }
         }) { IsBackground = true }.Start();
         return true;
@@ -268,9 +268,11 @@ public static class PhotonNetwork
         }
     }
 
+    /// <summary>The player a message names (this one, one already in the room, or a new one), with its properties merged in.</summary>
     static PhotonPlayer ReadPlayer(JsonNode node)
     {
-        PhotonPlayer p = (int)node["actor"] == player.ID ? player : new PhotonPlayer { ID = (int)node["actor"] };
+        int id = (int)node["actor"];
+        PhotonPlayer p = id == player.ID ? player : room.players.FirstOrDefault(x => x.ID == id) ?? new PhotonPlayer { ID = id };
         foreach (var prop in node["props"].AsObject()) p.customProperties[prop.Key] = Decode(prop.Value);
         return p;
     }
@@ -334,8 +336,7 @@ public static class PhotonNetwork
                     Callback("OnPhotonPlayerDisconnected", gone);
                     break;
                 case "props":
-                    PhotonPlayer target = room?.players.FirstOrDefault(p => p.ID == (int)message["actor"]);
-                    if (target != null) ReadPlayer(message).customProperties.ToList().ForEach(p => target.customProperties[p.Key] = p.Value);
+                    if (room != null) ReadPlayer(message);
                     break;
                 case "time":
                     serverTime = (int)message["serverTime"];
