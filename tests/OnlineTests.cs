@@ -216,7 +216,9 @@ public class OnlineTests : GameTest, IDisposable
     {
         Load("ModeSelect");
         Host.Run("add ShowStatusWhenConnecting\npress Online");
-        Assert.Contains("Status: Connecting", Engine.labels);
+        // On loopback the lobby may already answer in the first frame; the label shows the state of that frame.
+        Assert.NotEqual(PeerState.Joined, PhotonNetwork.connectionStateDetailed);
+        Assert.Contains("Status: " + PhotonNetwork.connectionStateDetailed, Engine.labels);
         Assert.StartsWith("Connecting", Engine.labels[0]);
         Until(() => PhotonNetwork.inRoom);
         Host.Run("wait 0.1");
