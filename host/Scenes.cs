@@ -172,6 +172,12 @@ public static class Scenes
         return c.r == 1 && c.g == 1 && c.b == 1 ? "white" : c.g == 1 ? "green" : c.g == 0.5f ? "red" : "pink";
     }
 
+    // A unit on the sorting layer OffUnit is hidden behind the board.
+    static bool Shown(GameObject unit)
+    {
+        return unit.transform.FindChild("s").gameObject.GetComponent<SpriteRenderer>().sortingLayerName != "OffUnit";
+    }
+
     public static string Show()
     {
         StringBuilder s = new StringBuilder("scene " + Engine.sceneName + "\n");
@@ -187,13 +193,15 @@ public static class Scenes
             if (field != null) s.AppendLine("field " + go.name + where + ": " + field.text);
             Button button = go.GetComponent<Button>();
             if (button != null) s.AppendLine("button " + go.name + (button.enabled ? "" : " (disabled)") + where);
+            Image image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.sprite != null) s.AppendLine("image " + go.name + where + ": " + image.sprite.name);
         }
         if (Engine.sceneName == "Game" && tiles[0])
         {
             for (int i = 0; i < 19; i++)
             {
                 GameObject label = tiles[i].transform.FindChild("Point").gameObject;
-                string on = string.Concat(units.Where(u => u.transform.position == tiles[i].transform.position).Select(u => " " + u.name));
+                string on = string.Concat(units.Where(u => u.transform.position == tiles[i].transform.position && Shown(u)).Select(u => " " + u.name));
                 s.AppendLine(string.Format("tile {0}: {1} {2}{3}{4}", i + 1, label.activeInHierarchy ? label.GetComponent<Text>().text : "hidden",
                     Colour(tiles[i].GetComponent<SpriteRenderer>().color), tiles[i].transform.localRotation.w < 0.99f ? " flipped" : "", on));
             }

@@ -112,8 +112,10 @@ public class OnlineTests : GameTest, IDisposable
         string mine = Scenes.Show();
         Until(() => OtherShow().Contains("Name1: alice"));
         string theirs = OtherShow();
-        Func<string, string[]> board = s => s.Split('\n').Where(l => l.StartsWith("tile") || l.StartsWith("text Canvas/Name")).Select(l => l.Replace(" green", " white")).ToArray();
+        Func<string, string[]> board = s => s.Split('\n').Where(l => l.StartsWith("tile") || l.StartsWith("text Canvas/Name")).Select(l => l.Replace(" green", " white").Split(" Unit")[0]).ToArray();
         Assert.Equal(board(mine), board(theirs));
+        Assert.DoesNotContain("Unit2", mine);
+        Assert.DoesNotContain("Unit1", theirs);
         Assert.Equal(3, theirs.Split('\n').Count(l => l.StartsWith("HiddenItem")));
 
         // Round 1: alice moves; bob misses, arms the decoy and stays; alice's find turns into bob's warp.
@@ -121,7 +123,7 @@ public class OnlineTests : GameTest, IDisposable
         int to = Enumerable.Range(0, 19).First(i => moveposs[i] == 1 && i != Positions(uc)[0] - 1) + 1;
         Host.Run("tap " + to);
         Until(() => Explanation() == "相手の順番です");
-        Assert.Contains("Unit1", OtherShow().Split('\n').First(l => l.StartsWith("tile " + to + ":")));
+        Assert.DoesNotContain("Unit1", OtherShow());
         int miss = Enumerable.Range(1, 19).First(t => !Positions(uc).Contains(t));
         Tell("wait 2.5\ntap " + miss);
         Until(() => Field<int[]>(uc, "dmh")[miss - 1] == 1);
