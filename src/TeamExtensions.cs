@@ -23,14 +23,14 @@ public static class TeamExtensions
             Debug.LogWarning("JoinTeam was called in state: " + PhotonNetwork.connectionStateDetailed + ". Not connectedAndReady.");
         }
 
-        PunTeams.Team current = PhotonNetwork.player.GetTeam();
+        PunTeams.Team current = player.GetTeam();
         // The property is only sent when the team actually changes, so repeated calls cause no
         // network update.
         if (current != team)
         {
-            PhotonPlayer player1 = PhotonNetwork.player;
+            PhotonPlayer player1 = player;
 
-            // Set new role to local Player and send update event to all others
+            // Set new role to the player and send update event to all others
             Hashtable props = new Hashtable()
             {
                 {PunTeams.TeamPlayerProp, (byte)team}

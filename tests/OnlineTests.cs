@@ -245,5 +245,10 @@ public class OnlineTests : GameTest, IDisposable
         PhotonNetwork.player.SetTeam(PunTeams.Team.red);
         Assert.Equal(sent, PhotonNetwork.messagesOut);
         Until(() => OtherShow().Contains("player 1 team=1"));
+        // The master sets the other player's team, and its own stays.
+        PhotonPlayer bob = PhotonNetwork.room.players.First(p => p != PhotonNetwork.player);
+        bob.SetTeam(PunTeams.Team.blue);
+        Assert.Equal(PunTeams.Team.red, PhotonNetwork.player.GetTeam());
+        Until(() => OtherShow().Contains("player " + bob.ID + " team=2"));
     }
 }
