@@ -2339,9 +2339,6 @@ public class UnitControl : Photon.MonoBehaviour
         Destroy(peepicon[0]);
         Destroy(peepicon[1]);
 
-        itemcount[0] = 0;
-        itemcount[1] = 0;
-
 
         //アイテム件フィールドエフェクトをランダムに配置
         ladarposi = UnityEngine.Random.Range(0, 19);
@@ -2362,6 +2359,10 @@ public class UnitControl : Photon.MonoBehaviour
     [PunRPC]
     void ItemIconSet()
     {
+        // Runs on both clients at each round's start, so each one's item count starts again.
+        itemcount[0] = 0;
+        itemcount[1] = 0;
+
         for (int i = 0; i < ItemIcon.Length; i++)
         {
             if (ItemIcon[i] != null)

@@ -169,6 +169,33 @@ public class OnlineTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void SecondPlayerCountsItemsAfreshInRoundTwo()
+    {
+        StartOther("alice");
+        Until(() => OtherShow().Contains("player 1"));
+        Load("ModeSelect");
+        Host.Run("type NameField0 bob\npress Decide0\npress Online");
+        Until(() => Engine.sceneName == "Game" && OtherShow().Contains("aliceは移動"));
+        UnitControl uc = Controller<UnitControl>();
+
+        // alice stays; bob takes an item from a tile neither stands on and moves off her tile; alice finds him.
+        Tell("tap " + Positions(uc)[0]);
+        Until(() => Explanation().StartsWith("bobは探す"));
+        Host.Run("tap " + new[] { "ladarposi", "peepposi", "warpposi" }.Select(f => Field<int>(uc, f) + 1).First(t => !Positions(uc).Contains(t)));
+        Until(() => Explanation().StartsWith("bobは移動"));
+        Assert.NotEqual(0, Field<int[]>(uc, "itemcount").Sum());
+        // A warp is rolled on alice's side; bob looks a moment before he taps, as a player does.
+        Stopwatch look = Stopwatch.StartNew();
+        Until(() => look.ElapsedMilliseconds > 500);
+        int[] moveposs = Field<int[]>(uc, "moveposs");
+        Host.Run("tap " + Enumerable.Range(1, 19).First(t => moveposs[t - 1] == 1 && t != Positions(uc)[0]));
+        Until(() => OtherShow().Contains("aliceは探す"));
+        Tell("tap " + Positions(uc)[1]);
+        Until(() => Field<int>(uc, "Round") == 2);
+        Until(() => Field<int[]>(uc, "itemcount").Sum() == 0);
+    }
+
+    [Fact]
     public void OpponentLeavingShowsTheBackNote()
     {
         Match();
