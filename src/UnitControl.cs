@@ -1076,9 +1076,8 @@ public class UnitControl : Photon.MonoBehaviour
             }
         }
 
-        // With no threat detected, this falls back to the tile below, which is the same as
-        // direction 4.
-        return hexs[unitposi[unit]];
+        // With no threat detected (CheckBlast's 0: no need to move), the unit stays on its tile.
+        return hexs[unitposi[unit] - 1];
     }
 
     //ユニットの現在位置を白色に

@@ -291,6 +291,8 @@ public class OfflineGameTests : GameTest
             int search = Uc.RandomAreaDicide2(1) + 1;
             Assert.True(search != 10 && Dmh[search - 1] == 0);
         }
+        Put(1, 19);
+        Assert.Same(Uc.hexs[18], Uc.SelectBlastHex(1));
     }
 
     [Fact]
