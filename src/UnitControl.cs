@@ -751,7 +751,7 @@ public class UnitControl : Photon.MonoBehaviour
         //対CPU戦時の処理
         if (ModeSelect.MODE == 1 && TURN == 2)
         {
-            break;
+            continue;
         }
         //判定された移動可能エリアを色表示
         if (moveposs[i] == 1)
