@@ -885,7 +885,7 @@ public class UnitControl : Photon.MonoBehaviour
         {
             if (moveposs[i] == 1)
             {
-                if (unitposi[0] - 1 == i || unitposi[1] - 1 == i)
+                if (unitposi[1 - unit] - 1 == i)
                 {
                     return true;
                 }
