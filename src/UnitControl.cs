@@ -1313,6 +1313,7 @@ public class UnitControl : Photon.MonoBehaviour
                 AttackDirectionDicide(selectunit - 1, obj);
 
                 #region メッセージ関連が主な個所-------------當字--------------
+                unitposi_a[selectunit - 1] = unitposi[selectunit - 1];
                 unitposi[selectunit - 1] = i + 1;
                 moved[selectunit - 1] = 1;
 
@@ -1363,6 +1364,7 @@ public class UnitControl : Photon.MonoBehaviour
         }
         // This applies the move to the unit whose turn it is on the receiving side. It relies on
         // both clients still holding the same TURN when the move arrives.
+        unitposi_a[TURN - 1] = unitposi[TURN - 1];
         unitposi[TURN - 1] = up;
         roundpoint[TURN - 1] += this.hp[up - 1];
 
