@@ -168,8 +168,7 @@ public class UnitControl : Photon.MonoBehaviour
             Hatena[1].GetComponent<Text>().enabled = false;
 
             //「相手が先攻です」の説明文
-            string explanation = "相手の順番です";
-            ExplanationDisplay(explanation);
+            ExplanationDisplay("相手の順番です");
 
             invbutton.GetComponent<Image>().sprite = Kakashi[1];
 
@@ -301,8 +300,7 @@ public class UnitControl : Photon.MonoBehaviour
             Hatena[0].GetComponent<Text>().enabled = false;
             Hatena[1].GetComponent<Text>().enabled = true;
 
-            string explanation = "相手の順番です";
-            ExplanationDisplay(explanation);
+            ExplanationDisplay("相手の順番です");
 
             ItemSet();
 
@@ -1469,8 +1467,7 @@ public class UnitControl : Photon.MonoBehaviour
         {
             //ノート位置関連
             iTween.MoveTo(Notes[5], iTween.Hash("position", new Vector3(0, 0, 0), "time", 0.5f, "oncomplete", "MoveNote2", "oncompletetarget", this.gameObject));
-            string explanation = "相手の順番です";
-            ExplanationDisplay(explanation);
+            ExplanationDisplay("相手の順番です");
 
             //アイテムのエフェクトを撤去
             for (int i = 0; i < ItemIcon.Length; i++)
@@ -1860,8 +1857,7 @@ public class UnitControl : Photon.MonoBehaviour
             dmh[i] = 1;
 
             //パイルバンカー処理
-            string explanation = "変わり身の術！";
-            ExplanationDisplay(explanation);
+            ExplanationDisplay("変わり身の術！");
 
             if (TURN == 1)
             {
@@ -1994,8 +1990,7 @@ public class UnitControl : Photon.MonoBehaviour
             units[0].transform.FindChild("s").gameObject.GetComponent<SpriteRenderer>().sortingLayerName = "OnUnit";
             units[1].transform.FindChild("s").gameObject.GetComponent<SpriteRenderer>().sortingLayerName = "OnUnit";
 
-            string explanation = unitname[unit] + "が見つけたぞ！";
-            ExplanationDisplay(explanation);
+            ExplanationDisplay(unitname[unit] + "が見つけたぞ！");
             // A find is worth a flat 100 points. PointSum must come after it so that this bonus
             // reaches the totals.
             roundpoint[unit] += 100;
@@ -2058,8 +2053,7 @@ public class UnitControl : Photon.MonoBehaviour
         units[0].transform.FindChild("s").gameObject.GetComponent<SpriteRenderer>().sortingLayerName = "OnUnit";
         units[1].transform.FindChild("s").gameObject.GetComponent<SpriteRenderer>().sortingLayerName = "OnUnit";
 
-        string explanation = "引き分け！";
-        ExplanationDisplay(explanation);
+        ExplanationDisplay("引き分け！");
 
         PointSum();
 
@@ -2074,8 +2068,7 @@ public class UnitControl : Photon.MonoBehaviour
     /// </summary>
     private void DrowReGame()
     {
-        string message = string.Empty;
-        ExplanationDisplay(message);
+        ExplanationDisplay(string.Empty);
 
         //無敵フラグ初期化
         invmode[0] = false;
@@ -2147,8 +2140,7 @@ public class UnitControl : Photon.MonoBehaviour
             Hatena[1].GetComponent<Text>().enabled = false;
 
             //「相手が先攻です」の説明文
-            string explanation = "相手の順番です";
-            ExplanationDisplay(explanation);
+            ExplanationDisplay("相手の順番です");
 
             invbutton.GetComponent<Image>().sprite = Kakashi[1];
         }
@@ -2242,8 +2234,7 @@ public class UnitControl : Photon.MonoBehaviour
             if (ResultProcessing() == 3)
             {
                 //引き分けの時再試合
-                string message = "引き分けのため再試合を行います";
-                ExplanationDisplay(message);
+                ExplanationDisplay("引き分けのため再試合を行います");
 
                 Invoke("DrowReGame", 2.0f);
             }
