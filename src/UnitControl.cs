@@ -898,7 +898,6 @@ public class UnitControl : Photon.MonoBehaviour
     public int CheckBlast(int unit)
     {
         //「0」：動く必要なし　「１～６」：該当方向へ
-        int state = 0;
 
         //左隣の時
         if (unitposi_a[unit] == 1
@@ -1008,7 +1007,7 @@ public class UnitControl : Photon.MonoBehaviour
 
 
 
-        return state;
+        return 0;
     }
 
     //移動可能エリアのマスのからどこに行くか選択する
