@@ -2455,7 +2455,7 @@ public class UnitControl : Photon.MonoBehaviour
             return;
         }
 
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < unitcount; i++)
         {
             unitposi[i] = up[i];
             units[i].transform.localPosition = hexs[unitposi[i] - 1].transform.position;
@@ -2513,7 +2513,7 @@ public class UnitControl : Photon.MonoBehaviour
     //ユニットの今選択できる場所を明るくする
     private void UnitBright(int unit)
     {
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < unitcount; i++)
         {
             if (i == unit)
             {
