@@ -781,16 +781,6 @@ public class UnitControl : Photon.MonoBehaviour
             {
                 moveposs[i] = 0;
             }
-
-            if (moveposs[i] == 1 && movemode == true)
-            {
-                if (dmh[i] == 0)
-                {
-                }
-            }
-            else
-            {
-            }
         }
     }
 
@@ -2596,9 +2586,6 @@ public class UnitControl : Photon.MonoBehaviour
                 Collider2D c2d = Physics2D.OverlapPoint((Vector2)clickPosition);
                 if (c2d)
                 {
-                    for (int i = 0; i < unitcount; i++)
-                    {
-                    }
                     //レイキャストで選択されたオブジェクト
                     GameObject result = c2d.transform.gameObject;
 
