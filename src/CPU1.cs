@@ -7,10 +7,6 @@ public class CPU1 : MonoBehaviour
 
     private UnitControl uc;
 
-    public CPU1()
-    {
-    }
-
     void Start()
     {
         uc = this.gameObject.GetComponent<UnitControl>();
