@@ -28,14 +28,12 @@ public static class TeamExtensions
         // network update.
         if (current != team)
         {
-            PhotonPlayer player1 = player;
-
             // Set new role to the player and send update event to all others
             Hashtable props = new Hashtable()
             {
                 {PunTeams.TeamPlayerProp, (byte)team}
             };
-            player1.SetCustomProperties(props);
+            player.SetCustomProperties(props);
         }
     }
 }
