@@ -104,16 +104,14 @@ public class KiiManage : MonoBehaviour
     /// </summary>
     public bool loginUser(string userName,string password)
     {
-        KiiUser user;
         try
         {
-            user = KiiUser.LogIn(userName, password);
+            KiiUser.LogIn(userName, password);
             Debug.Log("succese user login : " + userName);
         }
         catch(Exception e)
         {
             Debug.LogError("failed user login : " + userName + " : " + e);
-            user = null;
             return false;
         }
         return true;
@@ -140,7 +138,6 @@ public class KiiManage : MonoBehaviour
         catch(Exception e)
         {
             Debug.Log("Failed user regist : " + userName + " : " + e);
-            user = null;
             return false;
         }
         return true;
