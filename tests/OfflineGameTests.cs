@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 4: a game against the computer, played from the title as the host runs it, and the rules it rests on.</summary>
+/// <summary>A game against the computer, played from the title as the host runs it, and the rules it rests on.</summary>
 public class OfflineGameTests : GameTest
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
